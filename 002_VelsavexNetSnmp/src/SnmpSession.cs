@@ -700,7 +700,7 @@ namespace Velsavex.Net.Snmp
         /// </summary>
         /// <param name="ostr">DateTime<=>AsnOctetString</param>
         /// <returns>DateTime String</returns>
-        private unsafe string AsnOctetStringToDateString(AsnOctetString ostr)
+        internal static unsafe string AsnOctetStringToDateString(AsnOctetString ostr)
         {
             if(ostr.stream == null)
             {

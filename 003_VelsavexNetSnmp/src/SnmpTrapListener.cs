@@ -284,6 +284,16 @@ namespace Velsavex.Net.Snmp {
 		}
 
 		/// <summary>
+		/// 日付のAsnOctetStringをSnmpSessionと同じ変換でstringにして返す
+		/// </summary>
+		private unsafe static string AsnOctetStringToDateString(AsnOctetString ostr) {
+			SnmpSession.AsnOctetString sessionOstr = new SnmpSession.AsnOctetString();
+			sessionOstr.stream = ostr.stream;
+			sessionOstr.length = ostr.length;
+			return SnmpSession.AsnOctetStringToDateString(sessionOstr);
+		}
+
+		/// <summary>
 		/// AsnOctetString型をstringに変換。
 		/// encodingにエンコードを指定すると、文字列をByteArrayに変換して
 		/// 指定エンコードでstringに変換して返す
