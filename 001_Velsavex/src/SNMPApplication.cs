@@ -849,14 +849,15 @@ namespace Velsavex
 		private void UpdateSweepListView(IAsyncResult ar)
 		{
 			// Runs on the callback thread. The lock serialises the decrement against other
-			// callbacks, and Invoke blocks until the UI update finishes, so the progress shown
-			// includes this decrement.
+			// callbacks and the sweep loop. BeginInvoke does not wait for the UI thread, which
+			// may itself be waiting for this lock in the sweep loop; the UI update runs later and
+			// reads the counter then.
 			lock(this)
 			{
 				SnmpMib2System snmpMib2System = (SnmpMib2System)ar.AsyncState;
 				threadCounter--;
 				ControlDelegate d = new ControlDelegate(UpdateListViewSweepInMainThread);
-				this.statusBar1.Invoke(d);
+				this.statusBar1.BeginInvoke(d);
 
 				snmpMib2System.EndInvokeGet(ar);
 			} 

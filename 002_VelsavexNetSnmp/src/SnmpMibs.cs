@@ -26,7 +26,7 @@ namespace Velsavex.Net.Snmp
 	///   以下手順によりMibの値を取得してください。
 	///   
 	///   ErrorStatus文字列をチェックして、値が空の場合は続行する。
-	///   if( mib.ErrorStatus == null )
+	///   if( mib.ErrorStatus == "" )
 	///   {	// 情報取得に成功した場合
 	///	 
 	/// ・次にプロパティでMIBの値を取得します。
@@ -50,7 +50,7 @@ namespace Velsavex.Net.Snmp
 	///	  　  // EndInvokeGetを呼ぶことでAsync処理は完了する。
 	///	 　  mib.EndInvokeGet( ar );
 	///	 　  // ErrorStatusチェックして、文字列が入っていない場合
-	///	 　  if( mib.ErrorStatus == null )
+	///	 　  if( mib.ErrorStatus == "" )
 	///	 　  {	// プロパティよりMIB値を取得
 	/// 　         textBox3.Text = mib.SysDescr;
 	///
@@ -77,6 +77,8 @@ namespace Velsavex.Net.Snmp
 			// instance from sharing the session field and its Open and Close.
 			lock( this )
 			{
+				// "" means the host answered; an error of an earlier Get is cleared.
+				errorStatus = "";
 				try
 				{
 					// Each Get opens a fresh session and closes it in finally, so no session
