@@ -243,8 +243,8 @@ namespace Velsavex.Net.Snmp
 		public override string ToString()
 		{
 			// Rebuilds the address from the characters of the stored string, one byte per octet,
-			// using Encoding.Default.
-			byte[]			bAddress = System.Text.Encoding.Default.GetBytes( asnIpAddress );
+			// using ISO-8859-1, whose characters are the octets 0 to 255 themselves.
+			byte[]			bAddress = System.Text.Encoding.GetEncoding( "iso-8859-1" ).GetBytes( asnIpAddress );
 			string			strIpAddr = "";
 
 			// Three bytes give three dotted parts. Four or more bytes use only the first four, and

@@ -367,7 +367,7 @@ namespace Velsavex.Net.Snmp
                 // ASN_APPLICATION has the same value as ASN_IPADDRESS (0x40), so IP addresses
                 // arrive in this case.
                 case AsnType.ASN_APPLICATION: //AsnType.ASN_IPADDRESS:
-                    val = new CAsnIpAddress(oidStr, oidAStr,AsnOctetStringToIPAddress(bind.val.address));
+                    val = new CAsnIpAddress(oidStr, oidAStr,AsnOctetStringToString(bind.val.address,"iso-8859-1"));
                     break;
                 case AsnType.ASN_COUNTER32:
                     val = new CAsnCounter32(oidStr, oidAStr,bind.val.counter);

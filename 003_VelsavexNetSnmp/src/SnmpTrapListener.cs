@@ -376,7 +376,7 @@ namespace Velsavex.Net.Snmp {
 					val = new CAsnIpAddress(
 						oid,
 						oidStr,
-						AsnOctetStringToString(bind.val.address, encoding));
+						AsnOctetStringToString(bind.val.address, "iso-8859-1"));
 					return val;
 				}
 				case AsnType.ASN_COUNTER32: {

@@ -21,6 +21,7 @@ public class HostsTests
 		app.Ui(() =>
 		{
 			SnmpHostTable.Instance.Clear();
+			app.Get<TabControl>("tabControl1").SelectedTab = app.Get<TabPage>("tabPageStatus");
 			((StatusBarPanel)App.Field(app.Form, "statusBarPanelStatus")).Text = "";
 		});
 	}
