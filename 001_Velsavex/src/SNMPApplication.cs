@@ -470,7 +470,6 @@ namespace Velsavex
 																							this.columnHeader9,
 																							this.columnHeader11,
 																							this.columnHeader6,
-																							this.columnHeader7,
 																							this.columnHeader8,
 																							this.columnHeader10});
 			this.listViewTrap.Dock = System.Windows.Forms.DockStyle.Fill;
