@@ -362,6 +362,14 @@ static int on_trap(int op, netsnmp_session *s, int reqid, netsnmp_pdu *pdu, void
     return 1;
 }
 
+/* Calls the callback on a thread of its own that then ends: .NET takes a thread that enters managed
+ * code from native code for a background thread, while Mono waits at exit for one that lives on. */
+static void *deliver_trap(void *unused)
+{
+    trap_callback(trap_session, NULL, 0, 0, 0, 0);
+    return NULL;
+}
+
 static void *listen_traps(void *sess)
 {
     for (;;) {
@@ -376,9 +384,12 @@ static void *listen_traps(void *sess)
             snmp_sess_read(sess, &set);
         else if (n == 0)
             snmp_sess_timeout(sess);
-        for (; trap_received > 0; trap_received--)
-            if (trap_callback)
-                trap_callback(trap_session, NULL, 0, 0, 0, 0);
+        for (; trap_received > 0; trap_received--) {
+            pthread_t thread;
+
+            if (trap_callback && pthread_create(&thread, NULL, deliver_trap, NULL) == 0)
+                pthread_join(thread, NULL);
+        }
     }
     return NULL;
 }

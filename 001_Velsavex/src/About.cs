@@ -36,7 +36,7 @@ namespace Velsavex.Snmp
 			this.labelVersion.Location = new System.Drawing.Point(16, 40);
 			this.labelVersion.Name = "labelVersion";
 			this.labelVersion.Size = new System.Drawing.Size(232, 24);
-			this.labelVersion.Text = "Version " + Application.ProductVersion;
+			this.labelVersion.Text = "Version " + typeof(About).Assembly.GetName().Version;
 			// 
 			// buttonOK
 			// 
