@@ -5,7 +5,7 @@
 set -u
 cd "$(dirname "$0")/.."
 state=$(mktemp -d)
-snmpd -Lf "$state/snmpd.log" -C -c tests/snmpd.conf -p "$state/snmpd.pid" --persistentDir="$state" || exit 1
+snmpd -Lf "$state/snmpd.log" -C -c tests/snmpd.conf -p "$state/snmpd.pid" --persistentDir="$state" || { tail -3 "$state/snmpd.log"; exit 1; }
 xvfb-run -a dotnet test tests/SNMPApplication.Tests
 status=$?
 kill "$(cat "$state/snmpd.pid")"
