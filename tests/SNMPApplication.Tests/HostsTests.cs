@@ -194,7 +194,7 @@ public class HostsTests
 		string file = Path.Combine(Path.GetTempPath(), "hosts-" + Guid.NewGuid() + ".csv");
 
 		app.AnswerSave(file);
-		app.Call("SaveHosts");
+		app.Call("menuItemSaveHosts_Click", null, EventArgs.Empty);
 
 		Assert.Equal(new[] { "test-agent, 127.0.0.1, Ok, " + Location() + ", SNMP Test Tool test agent" },
 			File.ReadAllLines(file, Encoding.GetEncoding("Shift-JIS")));
