@@ -111,8 +111,8 @@ void *SnmpMgrOpen(const char *agent, const char *community, int32_t timeout, int
     snmp_sess_init(&s);
     s.version = SNMP_VERSION_1;
     s.peername = (char *)agent;
-    s.community = (u_char *)community;
-    s.community_len = strlen(community);
+    s.community = (u_char *)(community ? community : "");
+    s.community_len = strlen((char *)s.community);
     s.timeout = (long)timeout * 1000;
     s.retries = retries;
     m = calloc(1, sizeof(*m));
