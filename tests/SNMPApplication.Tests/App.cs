@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -122,19 +123,18 @@ public class App
 
 	public ListView List(string name) { return Get<ListView>(name); }
 
-	public string[] Row(string list, int index)
+	/// <summary>The texts of the cells of every row of a list.</summary>
+	public string[][] Rows(string list)
 	{
-		return Ui(() =>
-		{
-			var item = ((ListView)Field(Form, list)).Items[index];
-			var cells = new string[item.SubItems.Count];
-			for (int i = 0; i < cells.Length; i++)
-				cells[i] = item.SubItems[i].Text;
-			return cells;
-		});
+		return Ui(() => ((ListView)Field(Form, list)).Items.Cast<ListViewItem>()
+			.Select(item => item.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(cell => cell.Text).ToArray()).ToArray());
 	}
 
-	public string Status { get { return Ui(() => ((StatusBarPanel)Field(Form, "statusBarPanelStatus")).Text); } }
+	public string Status
+	{
+		get { return Ui(() => ((StatusBarPanel)Field(Form, "statusBarPanelStatus")).Text); }
+		set { Ui(() => ((StatusBarPanel)Field(Form, "statusBarPanelStatus")).Text = value); }
+	}
 }
 
 [CollectionDefinition("window")]

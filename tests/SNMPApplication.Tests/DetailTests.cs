@@ -28,7 +28,7 @@ public class DetailTests
 		{
 			app.Get<ComboBox>("comboBoxHosts").Text = host;
 			app.Get<ComboBox>("comboBoxOID").Text = oid;
-			((StatusBarPanel)App.Field(app.Form, "statusBarPanelStatus")).Text = "";
+			app.Status = "";
 		});
 		app.Call("buttonGet_Click", null, EventArgs.Empty);
 		app.WaitFor(() => app.Status == "Completed!");
@@ -36,8 +36,7 @@ public class DetailTests
 
 	private string[][] Rows()
 	{
-		int count = app.Ui(() => app.List("listViewWalk").Items.Count);
-		return Enumerable.Range(0, count).Select(i => app.Row("listViewWalk", i)).ToArray();
+		return app.Rows("listViewWalk");
 	}
 
 	private static string[] Snmpwalk(string oid)

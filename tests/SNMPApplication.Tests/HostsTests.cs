@@ -22,14 +22,13 @@ public class HostsTests
 		{
 			SnmpHostTable.Instance.Clear();
 			app.Get<TabControl>("tabControl1").SelectedTab = app.Get<TabPage>("tabPageStatus");
-			((StatusBarPanel)App.Field(app.Form, "statusBarPanelStatus")).Text = "";
+			app.Status = "";
 		});
 	}
 
 	private string[][] Rows()
 	{
-		int count = app.Ui(() => app.List("listViewSweep").Items.Count);
-		return Enumerable.Range(0, count).Select(i => app.Row("listViewSweep", i)).ToArray();
+		return app.Rows("listViewSweep");
 	}
 
 	private string[] RowOf(string address)
@@ -145,8 +144,7 @@ public class HostsTests
 		string location = "Refreshed " + DateTime.Now.Ticks;
 		new SnmpWalkData("127.0.0.2").SetValue("1.3.6.1.2.1.1.6.0", location);
 
-		app.Call("RefreshHostTable");
-		app.WaitFor(() => app.Status == "Completed!");
+		Refresh();
 
 		Assert.Equal("Ok", RowOf("127.0.0.2")[2]);
 		Assert.Equal(location, RowOf("127.0.0.2")[3]);
@@ -160,8 +158,7 @@ public class HostsTests
 
 		app.Call("listViewSweep_KeyDown", null, new KeyEventArgs(Keys.Delete));
 		Assert.DoesNotContain(Rows(), r => r[1] == "127.0.0.2");
-		app.Call("RefreshHostTable");
-		app.WaitFor(() => app.Status == "Completed!");
+		Refresh();
 
 		Assert.Equal(new[] { "127.0.0.1" }, Rows().Select(r => r[1]));
 	}

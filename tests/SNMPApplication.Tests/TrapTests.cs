@@ -44,8 +44,9 @@ public class TrapTests
 
 		Assert.Equal(new[] { "Date/Time", "IP Address", "Status", "OID", "Value", "Time Stamp" },
 			app.Ui(() => app.List("listViewTrap").Columns.Cast<ColumnHeader>().Select(c => c.Text).ToArray()));
-		string[] specific = app.Row("listViewTrap", before);
-		string[] coldStart = app.Row("listViewTrap", before + 1);
+		string[][] rows = app.Rows("listViewTrap");
+		string[] specific = rows[before];
+		string[] coldStart = rows[before + 1];
 		Assert.True(DateTime.Now - DateTime.Parse(specific[0]) < TimeSpan.FromMinutes(1));
 		Assert.Equal(new[] { "127.0.0.1", "Extraordinary Event.", "iso.3.6.1.4.1.8072.2.3", "hello", "4242" }, specific.Skip(1));
 		Assert.Equal(new[] { "127.0.0.1", "Cold Start.", "iso.3.6.1.4.1.8072.2.3", "", "4343" }, coldStart.Skip(1));
@@ -59,7 +60,7 @@ public class TrapTests
 		Send("6 1 0 1.3.6.1.2.1.4.20.1.3.127.0.0.1 a 255.255.255.0");
 		app.WaitFor(() => Count() == before + 1);
 
-		Assert.Equal("255.255.255.0", app.Row("listViewTrap", before)[4]);
+		Assert.Equal("255.255.255.0", app.Rows("listViewTrap")[before][4]);
 	}
 
 	[Fact]
