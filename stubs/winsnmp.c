@@ -9,6 +9,7 @@
  */
 #include <net-snmp/net-snmp-config.h>
 #include <net-snmp/net-snmp-includes.h>
+#include <errno.h>
 #include <pthread.h>
 #include <stddef.h>
 #include <stdint.h>
@@ -62,6 +63,7 @@ _Static_assert(offsetof(SnmpVarBindList, len) == 8, "varbindlist");
 #define SNMP_MGMTAPI_TRAP_DUPINIT 43
 #define SNMP_MGMTAPI_NOTRAPS 44
 
+/* Kept for GetLastError, and put in errno, which the runtime keeps for an import with SetLastError. */
 static __thread int32_t last_error;
 
 int32_t GetLastError(void)
@@ -77,6 +79,31 @@ void *SnmpUtilMemAlloc(uint32_t n)
 void SnmpUtilMemFree(void *p)
 {
     free(p);
+}
+
+void SnmpUtilOidFree(AsnObjectIdentifier *oid)
+{
+    free(oid->ids);
+    oid->ids = NULL;
+    oid->idLength = 0;
+}
+
+/* Frees the names, the values that own a buffer, and the list itself. */
+void SnmpUtilVarBindListFree(SnmpVarBindList *list)
+{
+    for (uint32_t i = 0; i < list->len; i++) {
+        AsnAny *a = &list->list[i].value;
+
+        SnmpUtilOidFree(&list->list[i].name);
+        if (a->asnType == ASN_OBJECT_ID)
+            SnmpUtilOidFree(&a->u.oid);
+        else if ((a->asnType == ASN_OCTET_STR || a->asnType == ASN_OPAQUE || a->asnType == ASN_IPADDRESS)
+                 && a->u.str.dynamic)
+            free(a->u.str.stream);
+    }
+    free(list->list);
+    list->list = NULL;
+    list->len = 0;
 }
 
 static pthread_once_t init_once = PTHREAD_ONCE_INIT;
@@ -119,7 +146,7 @@ void *SnmpMgrOpen(const char *agent, const char *community, int32_t timeout, int
     m->sess = snmp_sess_open(&s);
     if (m->sess == NULL) {
         free(m);
-        last_error = SNMP_MGMTAPI_SELECT_FDERRORS;
+        errno = last_error = SNMP_MGMTAPI_SELECT_FDERRORS;
         return NULL;
     }
     return m;
@@ -253,7 +280,7 @@ int32_t SnmpMgrRequest(void *session, uint8_t type, SnmpVarBindList *list,
     if (status != STAT_SUCCESS || response == NULL) {
         if (response)
             snmp_free_pdu(response);
-        last_error = status == STAT_TIMEOUT ? SNMP_MGMTAPI_TIMEOUT : SNMP_MGMTAPI_SELECT_FDERRORS;
+        errno = last_error = status == STAT_TIMEOUT ? SNMP_MGMTAPI_TIMEOUT : SNMP_MGMTAPI_SELECT_FDERRORS;
         return 0;
     }
     *errorStatus = response->errstat;
@@ -297,14 +324,14 @@ int32_t SnmpMgrOidToStr(const AsnObjectIdentifier *in, char **text)
     return 1;
 }
 
-/* malloc'd, since Mono frees the string that a native call returns. */
+/* The text is in a buffer of the library's own, which the next call on the thread overwrites. */
 char *SnmpUtilOidToA(const AsnObjectIdentifier *in)
 {
-    char *text = malloc(in->idLength * 11 + 1);
+    static __thread char text[MAX_OID_LEN * 11 + 1];
     char *p = text;
 
     *p = '\0';
-    for (uint32_t i = 0; i < in->idLength; i++)
+    for (uint32_t i = 0; i < in->idLength && i < MAX_OID_LEN; i++)
         p += sprintf(p, i ? ".%u" : "%u", in->ids[i]);
     return text;
 }
@@ -405,14 +432,14 @@ int32_t SnmpMgrTrapListen(void **trapAvailable)
     pthread_t thread;
 
     if (listening) {
-        last_error = SNMP_MGMTAPI_TRAP_DUPINIT;
+        errno = last_error = SNMP_MGMTAPI_TRAP_DUPINIT;
         return 0;
     }
     pthread_once(&init_once, init_library);
     snprintf(spec, sizeof(spec), "udp:%s", port && *port ? port : "162");
     transport = netsnmp_transport_open_server("snmptrap", spec);
     if (transport == NULL) {
-        last_error = SNMP_MGMTAPI_TRAP_ERRORS;
+        errno = last_error = SNMP_MGMTAPI_TRAP_ERRORS;
         return 0;
     }
     snmp_sess_init(&s);
@@ -420,7 +447,7 @@ int32_t SnmpMgrTrapListen(void **trapAvailable)
     s.callback = on_trap;
     sess = snmp_sess_add(&s, transport, NULL, NULL);
     if (sess == NULL || pthread_create(&thread, NULL, listen_traps, sess) != 0) {
-        last_error = SNMP_MGMTAPI_TRAP_ERRORS;
+        errno = last_error = SNMP_MGMTAPI_TRAP_ERRORS;
         return 0;
     }
     listening = 1;
@@ -442,7 +469,7 @@ int32_t SnmpMgrGetTrap(AsnObjectIdentifier *enterprise, AsnOctetString *address,
     }
     pthread_mutex_unlock(&trap_lock);
     if (t == NULL) {
-        last_error = SNMP_MGMTAPI_NOTRAPS;
+        errno = last_error = SNMP_MGMTAPI_NOTRAPS;
         return 0;
     }
     *enterprise = t->enterprise;
@@ -480,14 +507,23 @@ uint32_t SnmpRegister(void *session, void *src, void *dst, void *context, void *
     return 1;
 }
 
+#define SNMPAPI_SESSION_INVALID 13
+
+static uint32_t winsnmp_error;
+
 uint32_t SnmpGetLastError(void *session)
 {
-    return 0;
+    return winsnmp_error;
 }
 
 uint32_t SnmpClose(void *session)
 {
+    if (session == NULL || session != trap_session) {
+        winsnmp_error = SNMPAPI_SESSION_INVALID;
+        return 0;
+    }
     trap_callback = NULL;
+    trap_session = NULL;
     return 1;
 }
 

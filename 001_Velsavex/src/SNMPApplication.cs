@@ -1059,7 +1059,8 @@ namespace Velsavex
 			}
 			listViewWalk.EndUpdate();
 			EnableWalk();
-			this.statusBarPanelStatus.Text = "Completed!";
+			// A walk that failed shows why, in place of "Completed!".
+			this.statusBarPanelStatus.Text = (walkList.ErrorStatus == "") ? "Completed!" : walkList.ErrorStatus;
 		}
 
 		private void buttonSet_Click(object sender, System.EventArgs e)
@@ -1069,6 +1070,7 @@ namespace Velsavex
 			if(this.walkList != null)
 			{
 				this.walkList.SetValue(comboBoxOID.Text, tbValue.Text);
+				this.statusBarPanelStatus.Text = (walkList.ErrorStatus == "") ? "Completed!" : walkList.ErrorStatus;
 			}
 			this.Cursor = Cursors.Default;
 		}

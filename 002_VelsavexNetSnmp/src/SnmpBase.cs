@@ -26,7 +26,7 @@ namespace Velsavex.Net.Snmp
 		protected	string			encoding			= null;
 		protected	string			publicComString		= null;
 		/// <summary>
-		/// Only OpenWrite uses this community. The constructor that takes arguments leaves it null.
+		/// Only OpenWrite uses this community. Both constructors set it to "private".
 		/// </summary>
 		protected	string			privateComString	= null;
 		protected	int				timeout				= 100;
@@ -60,6 +60,7 @@ namespace Velsavex.Net.Snmp
 			this.encoding = encoding;
 			this.ipAddress = ipAddress;
 			this.publicComString = publicComStr;
+			this.privateComString = "private";
 			this.timeout = timeout;
 		}
 
@@ -69,11 +70,19 @@ namespace Velsavex.Net.Snmp
 		protected void Open()
 		{
 			// Opens a new session only when none is held. If a session is already open it is
-			// reused with its original community.
+			// reused with its original community. A session that failed to open is not kept.
 			if( snmpSession == null )
 			{
 				snmpSession = new SnmpSession();
-				snmpSession.Open( encoding, ipAddress, publicComString, timeout );
+				try
+				{
+					snmpSession.Open( encoding, ipAddress, publicComString, timeout );
+				}
+				catch( Exception )
+				{
+					Close();
+					throw;
+				}
 			}
 		}
 
@@ -83,11 +92,19 @@ namespace Velsavex.Net.Snmp
 		protected void OpenWrite()
 		{
 			// Uses the write community, but only when no session is open yet. An open read session
-			// is reused as it is.
+			// is reused as it is, and one that failed to open is not kept.
 			if( snmpSession == null )
 			{
 				snmpSession = new SnmpSession();
-				snmpSession.Open( encoding, ipAddress, privateComString, timeout );
+				try
+				{
+					snmpSession.Open( encoding, ipAddress, privateComString, timeout );
+				}
+				catch( Exception )
+				{
+					Close();
+					throw;
+				}
 			}
 		}
 
@@ -98,13 +115,16 @@ namespace Velsavex.Net.Snmp
 		/// <param name="val">値</param>
 		public void SetValue( string oid, string val )
 		{
+			// "" means the value was set; otherwise ErrorStatus holds why it was not.
+			errorStatus = "";
 			try
 			{
 				OpenWrite();
 				snmpSession.SetOID( oid, val );
 			}
-			catch( Exception )
+			catch( Exception ex )
 			{
+				errorStatus = ex.Message;
 			}
 		}
 

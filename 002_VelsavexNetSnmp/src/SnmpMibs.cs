@@ -242,8 +242,9 @@ namespace Velsavex.Net.Snmp
 		public override void Walk()
 		{
 			// Each Walk starts from an empty list, so WalkData holds only the results of the
-			// latest walk.
+			// latest walk, and ErrorStatus is "" unless the walk failed.
 			walkData.Clear();
+			errorStatus = "";
 			try
 			{
 				base.Open();
@@ -251,8 +252,15 @@ namespace Velsavex.Net.Snmp
 				// follow advance from there.
 				snmpSession.GetOID( startOid );
 			}
-			catch(Exception)
+			catch(Exception ex)
 			{
+				// A start identifier that is not an object itself fails the Get, and the walk goes
+				// on from it. A session that did not open ends the walk.
+				if( snmpSession == null )
+				{
+					errorStatus = ex.Message;
+					return;
+				}
 			}
 			try
 			{
@@ -261,16 +269,23 @@ namespace Velsavex.Net.Snmp
 				for(;;)
 				{
 					CAsnValue val = snmpSession.GetNextOID();
-					// The subtree test is a plain string prefix match on OidA against StartOid.
-					if( !val.OidA.ToString().StartsWith(startOid) )
+					// The subtree test matches OidA against StartOid up to a dot, so that .1 does
+					// not take in .10.
+					if( !(val.OidA.ToString() + ".").StartsWith(startOid + ".") )
 						break;
 					// Stores text copies, so the entries do not depend on the session after it
 					// closes.
 					walkData.Add( new SnmpValue( val.Oid.ToString(), val.OidA.ToString(), val.ToString() ) );
 				}
 			}
-			catch(Exception)
+			catch(Exception ex)
 			{
+				// A version 1 agent answers the GetNext past its last object with noSuchName (2),
+				// which ends the walk as the subtree test does. Any other failure is kept.
+				if( !ex.Message.StartsWith("errorStatus=2,") )
+				{
+					errorStatus = ex.Message;
+				}
 			}
 			finally
 			{

@@ -130,7 +130,7 @@ namespace Velsavex.Net.Snmp
         [DllImport("Mgmtapi.DLL")]
         static extern Int32 SnmpMgrOidToStr(ref AsnObjectIdentifier oid,ref IntPtr strB);
         [DllImport("Snmpapi.DLL")]
-        private static extern String SnmpUtilOidToA(ref AsnObjectIdentifier oid);
+        private static extern IntPtr SnmpUtilOidToA(ref AsnObjectIdentifier oid);
         [DllImport("Snmpapi.DLL")]
         private static extern IntPtr SnmpUtilMemAlloc(UInt32 nBytes);
         [DllImport("Snmpapi.DLL")]
@@ -156,7 +156,7 @@ namespace Velsavex.Net.Snmp
 			SNMP_PDU_INFORM		= 0xA6,
 			SNMP_PDU_TRAP		= 0xA7
 		}
-        [DllImport("Mgmtapi.DLL")]
+        [DllImport("Mgmtapi.DLL", SetLastError=true)]
         private static extern Int32 SnmpMgrRequest(IntPtr session, RequestType requestType, ref SnmpVarBindList variableBindings, out Int32 errorStatus, out Int32 errorIndex);
         [DllImport("Snmpapi.DLL")]
         private static extern Int32 SnmpUtilPrintAsnAny(ref AsnObjectSyntax any);
@@ -186,10 +186,11 @@ namespace Velsavex.Net.Snmp
 
         /// <summary>
         /// Maps Management API error codes to their names; any other code appears as the number.
+        /// The code is the one that the runtime kept from the last call imported with SetLastError.
         /// </summary>
         private string GetLastErrorStr()
         {
-            Int32 lastErr = GetLastError();
+            Int32 lastErr = Marshal.GetLastWin32Error();
             String strErr = null;
             switch(lastErr)
             {
@@ -330,7 +331,8 @@ namespace Velsavex.Net.Snmp
         private CAsnValue GetValue(SnmpVarBind bind,string encoding)
         {
             string oidStr = OidToString(bind.name);
-            String oidAStr = SnmpUtilOidToA(ref bind.name);
+            // The text is in the library's own buffer, so it is copied and not freed.
+            String oidAStr = Marshal.PtrToStringAnsi(SnmpUtilOidToA(ref bind.name));
             AsnType asnType = (AsnType)bind.val.asnType; //VarBind Type
             CAsnValue val = null;
             switch(asnType)
@@ -737,11 +739,11 @@ namespace Velsavex.Net.Snmp
                 int minute = (int)buff[5];
                 int second = (int)buff[6];
                 int millisecond = (int)buff[7]; //微秒を取得
-                int utcSec = (int)buff[9] ; //差異 (0-23)
+                int utcSign = (buff[8] == (byte)'-') ? -1 : 1; //差異の向き ('+' or '-')
                 int utcMin = (int)buff[10]*60; //差異 (0-59)
-                int utcHour = (int)buff[8]*3600; //差異 (-1 or 1)
+                int utcHour = (int)buff[9]*3600; //差異 (0-23)
                 string strTimeZone;
-                if(utcHour >= 0)
+                if(utcSign >= 0)
                 {
                     strTimeZone = "+";
                 }
@@ -749,10 +751,11 @@ namespace Velsavex.Net.Snmp
                 {
                     strTimeZone = "-";
                 }
-                TimeSpan t = new TimeSpan(utcHour*1000+utcMin+utcSec);
+                TimeSpan t = new TimeSpan(0, 0, utcHour+utcMin);
                 strTimeZone = strTimeZone + t;
                 date = new DateTime(year,month,day,hour,minute,second,millisecond);
-                date = date.AddSeconds(+t.TotalSeconds);
+                // The local time less its offset from UTC gives the time in UTC.
+                date = date.AddSeconds(-utcSign*t.TotalSeconds);
             }
             // The result uses the current culture's date format.
             return date.ToString();

@@ -45,9 +45,13 @@ namespace Velsavex.Net.Snmp {
 		/// </summary>
 		private IntPtr SnmpTrapCallBack(IntPtr hSession,IntPtr hWnd, uint wMsg, uint wParam, uint lParam, uint lpClientData) {
 			// Reads one trap per callback, then notifies; an exception from decoding stops both
-			// the add and the notification.
-			trapTable.Add(SnmpTrapListener.GetTrap(Encoding));
-			trapTable.NotifyObserver();
+			// the add and the notification. It goes no further, since it would end the program
+			// from this native thread, so a trap that cannot be decoded is left out of the list.
+			try {
+				trapTable.Add(SnmpTrapListener.GetTrap(Encoding));
+				trapTable.NotifyObserver();
+			} catch (Exception) {
+			}
 			return IntPtr.Zero;
 		}
 	}

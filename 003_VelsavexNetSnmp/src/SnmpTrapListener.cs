@@ -131,23 +131,29 @@ namespace Velsavex.Net.Snmp {
 
 		#region DLL function API
 
-		[DllImport("Mgmtapi.DLL")]
+		[DllImport("Mgmtapi.DLL", SetLastError=true)]
 		private static extern int SnmpMgrTrapListen(out IntPtr phTrapAvailable);
 
-		[DllImport("Mgmtapi.DLL")]
+		[DllImport("Mgmtapi.DLL", SetLastError=true)]
 		private static extern int SnmpMgrGetTrap(out AsnObjectIdentifier enterprise, out AsnOctetString IPAddress, out int genericTrap,out int specificTrap, out UInt32 timeStamp, out SnmpVarBindList variableBindings);
 
 		[DllImport("Mgmtapi.DLL")]
 		private static extern int SnmpMgrOidToStr(ref AsnObjectIdentifier oid, ref IntPtr strB);
 
 		[DllImport("Snmpapi.DLL")]
-		private static extern String SnmpUtilOidToA(ref AsnObjectIdentifier oid);
+		private static extern IntPtr SnmpUtilOidToA(ref AsnObjectIdentifier oid);
 	
 		[DllImport("Snmpapi.DLL")]
 		private static extern IntPtr SnmpUtilMemAlloc(uint nBytes);
 
 		[DllImport("Snmpapi.DLL")]
 		private static extern void  SnmpUtilMemFree(IntPtr ptr);
+
+		[DllImport("Snmpapi.DLL")]
+		private static extern void SnmpUtilOidFree(ref AsnObjectIdentifier oid);
+
+		[DllImport("Snmpapi.DLL")]
+		private static extern void SnmpUtilVarBindListFree(ref SnmpVarBindList varBindList);
 
 		[DllImport("Kernel32.DLL")]
 		private static extern int GetLastError();
@@ -178,13 +184,18 @@ namespace Velsavex.Net.Snmp {
 			UInt32 timeStamp = 0;
 			SnmpVarBindList varBindList = new SnmpVarBindList();
 
-			// Retries until a trap is returned; if none is queued this loop keeps calling without
-			// any pause.
-			do {
+			// Retries until a trap is returned, pausing between tries; when none has come after a
+			// second, the last error is thrown.
+			int tries = 0;
+			while (0 == SnmpMgrGetTrap(out enterprise, out ipAddr, out genericTrap, out specificTrap, out timeStamp, out varBindList)) {
 				//エラーが起きても何かがおかしいようなので、無視
 				//Mgmtapi.dll内でTrapを受信できる状態になっている場合、非同期に他の関数を呼ぶと
 				//エラーになるのかもしれない・・。
-			} while (0 == SnmpMgrGetTrap(out enterprise, out ipAddr, out genericTrap, out specificTrap, out timeStamp, out varBindList));
+				if (++tries == 100) {
+					throw new ArgumentException("SnmpMgrGetTrap failed:"+GetLastErrorStr());
+				}
+				System.Threading.Thread.Sleep(10);
+			}
 			
 			//SnmpTrapDataクラスを作って返す
 			string oid = OidToString(enterprise);
@@ -201,16 +212,21 @@ namespace Velsavex.Net.Snmp {
 			}
 
 			SnmpTrapData trapData = new SnmpTrapData(ip, status, specificStatus, oid, (val == null ? "" : val.ToString()), timestamp);
+			// The API allocated the enterprise, the address and the bindings for this call.
+			SnmpUtilOidFree(ref enterprise);
+			SnmpUtilMemFree((IntPtr)ipAddr.stream);
+			SnmpUtilVarBindListFree(ref varBindList);
 			return trapData;
 		}
 
 		/// <summary>
 		/// GetLastError()の値をstringで返す
+		/// The code is the one that the runtime kept from the last call imported with SetLastError.
 		/// </summary>
 		private static string GetLastErrorStr() {
 			// Codes 40 to 48 map to the management API error names; any other code is shown as its
 			// number.
-			int errCode = GetLastError();
+			int errCode = Marshal.GetLastWin32Error();
 			string err = null;
 			switch(errCode) {
 				case ((int) 1):  err="SNMP_MEM_ALLOC_ERROR"; break;
@@ -317,7 +333,8 @@ namespace Velsavex.Net.Snmp {
 			// Two text forms of the binding name are taken: oid from the management API and oidStr
 			// from the utility API.
 			string oid = OidToString(bind.name);
-			string oidStr = SnmpUtilOidToA(ref bind.name);
+			// The text is in the library's own buffer, so it is copied and not freed.
+			string oidStr = Marshal.PtrToStringAnsi(SnmpUtilOidToA(ref bind.name));
 			AsnType asnType = (AsnType) bind.val.asnType;
 			CAsnValue val = null;
 

@@ -131,8 +131,8 @@ namespace Velsavex.Net.Snmp
             // Check to see if Dispose has already been called 
             if (!this.disposed)
             {
-                // Close runs at most once. Both Dispose and the finalizer reach it, since the
-                // session and startup are unmanaged.
+                // Dispose and the finalizer both reach Close, since the session and startup are
+                // unmanaged; Close does nothing once the session is closed or when none was opened.
                 Close();
                 session = IntPtr.Zero;
             }
@@ -255,24 +255,42 @@ namespace Velsavex.Net.Snmp
             // library's version, level and modes and are not used further.
             IntPtr startupReturn = SnmpStartup(out nMajorVersion, out nMinorVersion, out nLevel,
                 out nTranslateMode, out nRetransmitMode);
+            CheckErrorCode((uint)startupReturn.ToInt64());
 
             // With no window handle and a zero message, incoming notifications reach this session
             // only through trapCallBack. The native side holds that delegate, so the caller must
             // keep it referenced for as long as the session is open.
             session = SnmpCreateSession(IntPtr.Zero, 0, trapCallBack, IntPtr.Zero);
+            if (session == IntPtr.Zero)
+            {
+                CheckErrorCode(SNMPAPI_FAILURE);
+            }
  
             // The null source, destination, context and notification act as wildcards, so with
             // SNMPAPI_ON the session receives traps from any sender.
             uint regReturn = SnmpRegister(session, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero, SNMPAPI_ON);
+            CheckErrorCode(regReturn);
         }
 
         public void Close()
         {
 
             // The session is closed before SnmpCleanup, because cleanup ends the startup that the
-            // session depends on.
-            WinSnmpClose();
-            WinSnmpCleanup();
+            // session depends on. Only an open session is closed, once, and cleanup runs even when
+            // the close fails.
+            if (session == IntPtr.Zero)
+            {
+                return;
+            }
+            try
+            {
+                WinSnmpClose();
+            }
+            finally
+            {
+                session = IntPtr.Zero;
+                WinSnmpCleanup();
+            }
 
         }
 

@@ -22,7 +22,7 @@ public class DetailTests
 		app.Ui(() => app.Get<TabControl>("tabControl1").SelectedTab = app.Get<TabPage>("tabPageGetSet"));
 	}
 
-	private void Get(string host, string oid)
+	private void Get(string host, string oid, string status = "Completed!")
 	{
 		app.Ui(() =>
 		{
@@ -31,7 +31,8 @@ public class DetailTests
 			app.Status = "";
 		});
 		app.Call("buttonGet_Click", null, EventArgs.Empty);
-		app.WaitFor(() => app.Status == "Completed!");
+		app.WaitFor(() => app.Status != "" && app.Status != "Working!");
+		Assert.Equal(status, app.Status);
 	}
 
 	private string[][] Rows()
@@ -64,11 +65,21 @@ public class DetailTests
 	}
 
 	[Fact]
-	public void GetWithoutAgentGivesEmptyList()
+	public void GetWithoutAgentOrAddressShowsWhyWithAnEmptyList()
 	{
-		Get("127.0.0.9", System);
-
+		Get("127.0.0.9", System, "SNMP_MGMTAPI_TIMEOUT");
 		Assert.Empty(Rows());
+
+		Get("no.such.host.invalid", System, "SnmpMgrOpen failed.");
+		Assert.Empty(Rows());
+	}
+
+	[Fact]
+	public void GetStopsAtTheEndOfTheSubtree()
+	{
+		Get("127.0.0.1", "1.3.6.1.4.1.8072.9999.1");
+
+		Assert.Equal(new[] { "1.3.6.1.4.1.8072.9999.1.0" }, Rows().Select(r => r[0]));
 	}
 
 	[Fact]
@@ -80,6 +91,7 @@ public class DetailTests
 		walk.Walk();
 
 		Assert.Empty(walk.WalkData);
+		Assert.Equal("", walk.ErrorStatus);
 	}
 
 	[Fact]
@@ -119,6 +131,38 @@ public class DetailTests
 		app.Call("buttonSet_Click", null, EventArgs.Empty);
 		Get("127.0.0.1", "1.3.6.1.2.1.1.6");
 
+		Assert.Equal(location, Rows().Single()[2]);
+	}
+
+	[Fact]
+	public void SetShowsWhyTheWriteFailed()
+	{
+		Get("127.0.0.1", System);
+		app.Ui(() =>
+		{
+			app.Get<ComboBox>("comboBoxOID").Text = "1.3.6.1.2.1.1.1.0";
+			app.Get<TextBox>("tbValue").Text = "read-only";
+		});
+
+		app.Call("buttonSet_Click", null, EventArgs.Empty);
+		Assert.Equal("errorStatus=2, errorIndex=1", app.Status);
+
+		var unknown = new SnmpWalkData("no.such.host.invalid");
+		unknown.SetValue("1.3.6.1.2.1.1.6.0", "x");
+		unknown.SetValue("1.3.6.1.2.1.1.6.0", "x");
+		Assert.Equal("SnmpMgrOpen failed.", unknown.ErrorStatus);
+	}
+
+	[Fact]
+	public void SetWritesWithTheWriteCommunityWhateverTheReadOne()
+	{
+		string location = "Set " + DateTime.Now.Ticks;
+		var walk = new SnmpWalkData("Shift-JIS", "127.0.0.1", "public", 100);
+
+		walk.SetValue("1.3.6.1.2.1.1.6.0", location);
+
+		Assert.Equal("", walk.ErrorStatus);
+		Get("127.0.0.1", "1.3.6.1.2.1.1.6");
 		Assert.Equal(location, Rows().Single()[2]);
 	}
 

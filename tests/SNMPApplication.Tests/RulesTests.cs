@@ -1,4 +1,6 @@
 using System;
+using System.Reflection;
+using System.Runtime.InteropServices;
 using Velsavex.Net.Snmp;
 using Xunit;
 
@@ -27,5 +29,29 @@ public class RulesTests
 		Assert.Equal("01:00:00", new CAsnTimeticks("", "", 360000).ToString());
 		Assert.Equal("497.02:27:52.9500000", new CAsnTimeticks("", "", uint.MaxValue).ToString());
 		Assert.Equal("255.255.255.0", new CAsnIpAddress("", "", "\u00ff\u00ff\u00ff\u0000").ToString());
+	}
+
+	/// <summary>An 11-byte DateAndTime, 2026-12-14 16:19:01 at the given offset, as the time in UTC.</summary>
+	private static unsafe DateTime DateAndTime(char sign, byte hours, byte minutes)
+	{
+		byte[] octets = { 0x07, 0xEA, 12, 14, 16, 19, 1, 0, (byte)sign, hours, minutes };
+		Type type = typeof(SnmpSession).GetNestedType("AsnOctetString", BindingFlags.NonPublic);
+		IntPtr native = Marshal.AllocHGlobal(16);
+		fixed (byte* stream = octets)
+		{
+			Marshal.WriteIntPtr(native, (IntPtr)stream);
+			Marshal.WriteInt32(native, 8, octets.Length);
+			Marshal.WriteInt32(native, 12, 0);
+			object ostr = Marshal.PtrToStructure(native, type);
+			Marshal.FreeHGlobal(native);
+			return DateTime.Parse((string)typeof(SnmpSession).GetMethod("AsnOctetStringToDateString", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new[] { ostr }));
+		}
+	}
+
+	[Fact]
+	public void DateAndTimeTakesOffItsOffsetFromUtc()
+	{
+		Assert.Equal(new DateTime(2026, 12, 14, 7, 19, 1), DateAndTime('+', 9, 0));
+		Assert.Equal(new DateTime(2026, 12, 14, 21, 49, 1), DateAndTime('-', 5, 30));
 	}
 }

@@ -64,6 +64,29 @@ public class TrapTests
 	}
 
 	[Fact]
+	public void TrapOfUnknownGenericTypeIsLeftOutAndLaterTrapsListed()
+	{
+		int before = Count();
+		object unhandled = null;
+		UnhandledExceptionEventHandler seen = (s, e) => unhandled = e.ExceptionObject;
+		AppDomain.CurrentDomain.UnhandledException += seen;
+
+		Send("7 0 0");
+		Send("6 2 0");
+		app.WaitFor(() => Count() == before + 1);
+		AppDomain.CurrentDomain.UnhandledException -= seen;
+
+		Assert.Null(unhandled);
+		Assert.Equal("Extraordinary Event.", app.Rows("listViewTrap")[before][2]);
+	}
+
+	[Fact]
+	public void DisposeOfAnUnregisteredSessionCloses()
+	{
+		new WinSNMP().Dispose();
+	}
+
+	[Fact]
 	public void GenericTrapTexts()
 	{
 		MethodInfo message = typeof(SnmpTrapListener).GetMethod("GetTrapMessage", BindingFlags.NonPublic | BindingFlags.Static);
