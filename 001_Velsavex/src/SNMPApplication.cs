@@ -922,7 +922,16 @@ namespace Velsavex
 				listViewSweep.BeginUpdate();
 				listViewSweep.Items.Clear();
 				listViewSweep.EndUpdate();
-				SweepIPRange(fDialog.IpStart, fDialog.IpEnd);
+				// A mistyped address is refused before any request is sent.
+				try
+				{
+					SweepIPRange(fDialog.IpStart, fDialog.IpEnd);
+				}
+				catch(FormatException ex)
+				{
+					EnableButtons();
+					this.statusBarPanelStatus.Text = ex.Message;
+				}
 			}
 		}
 
@@ -972,6 +981,12 @@ namespace Velsavex
 				}
 				++ipStartBits;
 			}
+			// With no address probed no answer comes back to end the sweep, so it ends here.
+			if(threadCounter == 0)
+			{
+				EnableButtons();
+				this.statusBarPanelStatus.Text = "Completed!";
+			}
 		}
 
 		private void menuItemRefresh_Click(object sender, System.EventArgs e)
@@ -992,7 +1007,11 @@ namespace Velsavex
 			//ネストが上下しているが，別スレッドを動作させる場合は排他制御に注意．
 			foreach(SnmpMib2System snmpMib2System in snmpHostTable.Values)
 			{
-				++threadCounter;
+				// Answers to earlier requests lower the counter on callback threads under the lock.
+				lock(this)
+				{
+					++threadCounter;
+				}
 				snmpMib2System.BeginGet(new AsyncCallback(UpdateSweepListView), snmpMib2System);
 			}
 		}
@@ -1222,8 +1241,9 @@ namespace Velsavex
 
 		private void tabControl1_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
-			// The host buttons are only usable while the Hosts tab is shown.
-			if(tabControl1.SelectedTab == tabPageStatus)
+			// The host buttons are only usable while the Hosts tab is shown and no request of an
+			// add, sweep or refresh is outstanding; the last answer enables them then.
+			if(tabControl1.SelectedTab == tabPageStatus && threadCounter == 0)
 			{
 				EnableButtons();
 			}
@@ -1276,6 +1296,15 @@ namespace Velsavex
 
 		private void FindItem(string search)
 		{
+			try
+			{
+				new Regex(search);
+			}
+			catch(ArgumentException ex)
+			{
+				MessageBox.Show(ex.Message, "SNMP Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				return;
+			}
 			listViewWalk.SelectedItems.Clear();
 
 			//listViewItem単位で検索
@@ -1289,7 +1318,7 @@ namespace Velsavex
 				// 検索対象を取得する
 				foreach (ListViewItem.ListViewSubItem item in listViewWalk.Items[i].SubItems)
 				{
-					// The search text is a regular expression, so an invalid pattern throws here.
+					// The search text is a regular expression; an invalid one was turned away above.
 					// Every row with a matching cell is selected, and break moves on to the next
 					// row.
 					Regex regex = new Regex(search);

@@ -202,6 +202,19 @@ public class DetailTests
 	}
 
 	[Fact]
+	public void FindWithAnInvalidPatternShowsTheError()
+	{
+		Get("127.0.0.1", System);
+		string title = null;
+		app.Answer(f => f.Text == "SNMP Error", f => { title = f.Text; f.Close(); });
+
+		app.Call("FindItem", "[");
+
+		Assert.Equal("SNMP Error", title);
+		Assert.Empty(app.Ui(() => app.List("listViewWalk").SelectedIndices.Cast<int>().ToArray()));
+	}
+
+	[Fact]
 	public void EnterAddsTheTypedHostToTheListOnce()
 	{
 		app.Ui(() => app.Get<ComboBox>("comboBoxHosts").Text = "127.0.0.3");

@@ -47,6 +47,17 @@ public class HostsTests
 		app.WaitFor(() => app.Status == "Completed!");
 	}
 
+	private void AddHostRange(string start, string end)
+	{
+		app.Answer<AddHostRangeForm>(f =>
+		{
+			f.Controls["textBoxIpStart"].Text = start;
+			f.Controls["textBoxIpEnd"].Text = end;
+			App.Click(f, "buttonOK");
+		});
+		app.Call("AddHostRange");
+	}
+
 	/// <summary>Puts the hosts in the table and lists them through Refresh.</summary>
 	private void Refresh(params string[] hosts)
 	{
@@ -91,19 +102,22 @@ public class HostsTests
 	[Fact]
 	public void AddHostRangeProbesEachAddress()
 	{
-		app.Answer<AddHostRangeForm>(f =>
-		{
-			f.Controls["textBoxIpStart"].Text = "127.0.0.1";
-			f.Controls["textBoxIpEnd"].Text = "127.0.0.12";
-			App.Click(f, "buttonOK");
-		});
-		app.Call("AddHostRange");
+		AddHostRange("127.0.0.1", "127.0.0.12");
 		app.WaitFor(() => app.Status == "Completed!");
 
 		string[][] rows = Rows();
 		Assert.Equal(12, rows.Length);
 		Assert.Equal(new[] { "127.0.0.1", "127.0.0.2", "127.0.0.3" }, rows.Where(r => r[2] == "Ok").Select(r => r[1]).OrderBy(a => a));
 		Assert.All(rows.Where(r => r[2] != "Ok"), r => Assert.Equal("SNMP_MGMTAPI_TIMEOUT", r[2]));
+		Assert.True(HostButtonsEnabled());
+	}
+
+	[Fact]
+	public void AddHostRangeWithAMistypedAddressShowsWhy()
+	{
+		AddHostRange("127.0.0.x", "127.0.0.2");
+
+		Assert.Equal("An invalid IP address was specified.", app.Status);
 		Assert.True(HostButtonsEnabled());
 	}
 
@@ -124,6 +138,23 @@ public class HostsTests
 		app.WaitFor(() => app.Status == "Completed!");
 
 		Assert.Equal(3, Rows().Length);
+	}
+
+	[Fact]
+	public void HostButtonsStayDisabledWhenTheHostsTabIsShownAgainDuringASweep()
+	{
+		bool enabled = app.Ui(() =>
+		{
+			app.Call("DisableButtons");
+			app.Call("SweepIPRange", "127.0.0.4", "127.0.0.6");
+			app.Get<TabControl>("tabControl1").SelectedTab = app.Get<TabPage>("tabPageGetSet");
+			app.Get<TabControl>("tabControl1").SelectedTab = app.Get<TabPage>("tabPageStatus");
+			return HostButtonsEnabled();
+		});
+		app.WaitFor(() => app.Status == "Completed!");
+
+		Assert.False(enabled);
+		Assert.True(HostButtonsEnabled());
 	}
 
 	[Fact]
