@@ -41,20 +41,20 @@ namespace Velsavex.Net.Snmp
 			/// <summary>
 			/// Combines the tag with the constructor bit: 0x10 | 0x20 = 0x30.
 			/// </summary>
-			ASN_SEQUENCE				= (0x10 | (byte)(0x20)),
+			ASN_SEQUENCE				= (0x10 | ASN_CONSTRUCTOR),
 			ASN_SEQUENCEOF				= (ASN_SEQUENCE),
 			/// <summary>
 			/// Several names share a value: ASN_IPADDRESS equals ASN_APPLICATION, and
 			/// ASN_RFC2578_UNSIGNED32 equals ASN_GAUGE32. A switch can label each value only once.
 			/// </summary>
-			ASN_IPADDRESS				= (0x00 | (byte)(0x40)),
-			ASN_COUNTER32				= (0x01 | (byte)(0x40)),
-			ASN_GAUGE32					= (0x02 | (byte)(0x40)),
-			ASN_TIMETICKS				= (0x03 | (byte)(0x40)),
-			ASN_OPAQUE					= (0x04 | (byte)(0x40)),
-			ASN_COUNTER64               = (0x06 | (byte)(0x40)),
-			ASN_UINTEGER32              = (0x07 | (byte)(0x40)),
-			ASN_RFC2578_UNSIGNED32      = (0x02 | (byte)(0x40))
+			ASN_IPADDRESS				= (0x00 | ASN_APPLICATION),
+			ASN_COUNTER32				= (0x01 | ASN_APPLICATION),
+			ASN_GAUGE32					= (0x02 | ASN_APPLICATION),
+			ASN_TIMETICKS				= (0x03 | ASN_APPLICATION),
+			ASN_OPAQUE					= (0x04 | ASN_APPLICATION),
+			ASN_COUNTER64               = (0x06 | ASN_APPLICATION),
+			ASN_UINTEGER32              = (0x07 | ASN_APPLICATION),
+			ASN_RFC2578_UNSIGNED32      = (0x02 | ASN_APPLICATION)
 		}
 
         /// <summary>
@@ -277,22 +277,22 @@ namespace Velsavex.Net.Snmp
         /// <returns>Trap Message</returns>
         private string GetTrapMessage(Int32 val)
         {
-            // The numbers follow the GenericTrap values, and any other number throws.
+            // Each case is a GenericTrap value, and any other number throws.
             switch(val)
             {
-                case 4:
+                case (int)GenericTrap.SNMP_GENERICTRAP_AUTHFAILURE:
                     return "SNMP Authentication Failure.";
-                case 0:
+                case (int)GenericTrap.SNMP_GENERICTRAP_COLDSTART:
                     return "Cold Start.";
-                case 5:
+                case (int)GenericTrap.SNMP_GENERICTRAP_EGPNEIGHLOSS:
                     return "EGP peer has changed to the down state.";
-                case 6:
+                case (int)GenericTrap.SNMP_GENERICTRAP_ENTERSPECIFIC:
                     return "Extraordinary Event.";
-                case 2:
+                case (int)GenericTrap.SNMP_GENERICTRAP_LINKDOWN:
                     return "Link Down.";
-                case 3:
+                case (int)GenericTrap.SNMP_GENERICTRAP_LINKUP:
                     return "Link Up.";
-                case 1:
+                case (int)GenericTrap.SNMP_GENERICTRAP_WARMSTART:
                     return "Warm Start.";
                 default:
                     throw new ArgumentException("Unknown TrapMessage");
@@ -360,8 +360,7 @@ namespace Velsavex.Net.Snmp
                     val = new CAsnNull();
                     break;
                 case AsnType.ASN_OBJECTIDENTIFIER:
-                    AsnObjectIdentifier p = bind.val.oid;
-                    val = new CAsnOID(oidStr, oidAStr,OidToString(p));
+                    val = new CAsnOID(oidStr, oidAStr,OidToString(bind.val.oid));
                     break;
                 case AsnType.ASN_SEQUENCE: //AsnType.ASN_SEQUENCEOF
                     val = new CAsnOctedString(oidStr, oidAStr,AsnOctetStringToString(bind.val.sequence,encoding));
@@ -731,17 +730,17 @@ namespace Velsavex.Net.Snmp
             {
                 // The year is read big-endian from the first two bytes, for example 0x07, 0xE8
                 // gives 2024.
-                int year = (int)buff[0];
+                int year = buff[0];
                 year = (year << 8) + buff[1];
-                int month = (int)buff[2];
-                int day = (int)buff[3];
-                int hour = (int)buff[4];
-                int minute = (int)buff[5];
-                int second = (int)buff[6];
-                int millisecond = (int)buff[7]; //微秒を取得
-                int utcSign = (buff[8] == (byte)'-') ? -1 : 1; //差異の向き ('+' or '-')
-                int utcMin = (int)buff[10]*60; //差異 (0-59)
-                int utcHour = (int)buff[9]*3600; //差異 (0-23)
+                int month = buff[2];
+                int day = buff[3];
+                int hour = buff[4];
+                int minute = buff[5];
+                int second = buff[6];
+                int millisecond = buff[7]; //微秒を取得
+                int utcSign = (buff[8] == '-') ? -1 : 1; //差異の向き ('+' or '-')
+                int utcMin = buff[10]*60; //差異 (0-59)
+                int utcHour = buff[9]*3600; //差異 (0-23)
                 string strTimeZone;
                 if(utcSign >= 0)
                 {

@@ -168,8 +168,7 @@ namespace Velsavex.Net.Snmp {
 			// A zero return means failure, and the reason is then read from the thread's last
 			// error.
 			if (SnmpMgrTrapListen(out hTrap) == 0) {
-				string err = GetLastErrorStr();
-				throw new ArgumentException("SnmpMgrTrapListen failed:"+err);
+				throw new ArgumentException("SnmpMgrTrapListen failed:"+GetLastErrorStr());
 			}
 		}
 
@@ -229,16 +228,16 @@ namespace Velsavex.Net.Snmp {
 			int errCode = Marshal.GetLastWin32Error();
 			string err = null;
 			switch(errCode) {
-				case ((int) 1):  err="SNMP_MEM_ALLOC_ERROR"; break;
-				case ((int) 40): err="SNMP_MGMTAPI_TIMEOUT";	break;
-				case ((int) 41): err="SNMP_MGMTAPI_SELECT_FDERRORS";	break;
-				case ((int) 42): err="SNMP_MGMTAPI_TRAP_ERRORS";	break;
-				case ((int) 43): err="SNMP_MGMTAPI_TRAP_DUPINIT";	break;
-				case ((int) 44): err="SNMP_MGMTAPI_NOTRAPS";	break;
-				case ((int) 45): err="SNMP_MGMTAPI_AGAIN";	break;
-				case ((int) 46): err="SNMP_MGMTAPI_INVALID_CTL";	break;
-				case ((int) 47): err="SNMP_MGMTAPI_INVALID_SESSION";	break;
-				case ((int) 48): err="SNMP_MGMTAPI_INVALID_BUFFER";	break;
+				case 1:  err="SNMP_MEM_ALLOC_ERROR"; break;
+				case 40: err="SNMP_MGMTAPI_TIMEOUT";	break;
+				case 41: err="SNMP_MGMTAPI_SELECT_FDERRORS";	break;
+				case 42: err="SNMP_MGMTAPI_TRAP_ERRORS";	break;
+				case 43: err="SNMP_MGMTAPI_TRAP_DUPINIT";	break;
+				case 44: err="SNMP_MGMTAPI_NOTRAPS";	break;
+				case 45: err="SNMP_MGMTAPI_AGAIN";	break;
+				case 46: err="SNMP_MGMTAPI_INVALID_CTL";	break;
+				case 47: err="SNMP_MGMTAPI_INVALID_SESSION";	break;
+				case 48: err="SNMP_MGMTAPI_INVALID_BUFFER";	break;
 				default: err = "SNMP_MGMTAPI ERROR:"+errCode; break;
 			}
 			return err;
@@ -265,11 +264,11 @@ namespace Velsavex.Net.Snmp {
 		/// AsnOctetStringをIPAddress型のstringにして返す
 		/// </summary>
 		private unsafe static string AsnOctetStringToIPAddress(AsnOctetString ostr) {
-			if((IntPtr)ostr.stream==IntPtr.Zero || ostr.length!=4) { 
+			if(ostr.stream==null || ostr.length!=4) { 
 				return "";
 			}
-			byte * b = (byte *)ostr.stream;
-			string ip = ((uint) (*(b++))) + "." + ((uint) (*(b++))) + "." + ((uint) (*(b++))) + "." + ((uint) (*(b++)));
+			byte * b = ostr.stream;
+			string ip = *(b++) + "." + *(b++) + "." + *(b++) + "." + *(b++);
 			return ip;
 		}
 
@@ -316,7 +315,7 @@ namespace Velsavex.Net.Snmp {
 		/// </summary>
 		private unsafe static string AsnOctetStringToString(AsnOctetString ostr, string encoding) {
 			// A null stream or zero length gives an empty string without looking up the encoding.
-			if((IntPtr)ostr.stream==IntPtr.Zero || ostr.length==0 ) { return ""; }
+			if(ostr.stream==null || ostr.length==0 ) { return ""; }
 			byte[] rawByte = new byte[ostr.length];
 
 			for (int i=0; i<ostr.length; i++) {
@@ -336,110 +335,95 @@ namespace Velsavex.Net.Snmp {
 			// The text is in the library's own buffer, so it is copied and not freed.
 			string oidStr = Marshal.PtrToStringAnsi(SnmpUtilOidToA(ref bind.name));
 			AsnType asnType = (AsnType) bind.val.asnType;
-			CAsnValue val = null;
 
 			switch (asnType) {
 				case AsnType.ASN_INTEGER: {
-					val = new CAsnInteger(
+					return new CAsnInteger(
 						oid,
 						oidStr,
 						bind.val.number);
-					return val;
 				}
 				case AsnType.ASN_BITS: {
-					val = new CAsnBits(
+					return new CAsnBits(
 						oid,
 						oidStr,
 						AsnOctetStringToString(bind.val.bits, encoding));
-					return val;
 				}
 				case AsnType.ASN_OCTETSTRING: {	// CAsnOctedString : CAsnBits
 					// A name containing "Date" selects date formatting instead of decoding text
 					// with the configured encoding.
 					if (new Regex("Date").IsMatch(oid))
-						val = new CAsnOctedString(
+						return new CAsnOctedString(
 							oid,
 							oidStr,
 							AsnOctetStringToDateString(bind.val.str));
 					else
-						val = new CAsnOctedString(
+						return new CAsnOctedString(
 							oid,
 							oidStr,
 							AsnOctetStringToString(bind.val.str, encoding));
-					return val;
 				}
 				case AsnType.ASN_NULL: {
-					val = new CAsnNull();
-					return val;
+					return new CAsnNull();
 				}
 				case AsnType.ASN_OBJECTIDENTIFIER: {
-					AsnObjectIdentifier oidValue = bind.val.oid;
-					val = new CAsnOID(
+					return new CAsnOID(
 						oid,
 						oidStr,
-						OidToString(oidValue));
-					return val;
+						OidToString(bind.val.oid));
 				}
 				case AsnType.ASN_SEQUENCE: { // OctetStringと等しい
-					val = new CAsnOctedString(
+					return new CAsnOctedString(
 						oid,
 						oidStr,
 						AsnOctetStringToString(bind.val.sequence, encoding));
-					return val;
 				}
 				// ASN_APPLICATION has the same value as ASN_IPADDRESS (0x40), so IP address values
 				// arrive here.
 				case AsnType.ASN_APPLICATION: { // OctetStringと等しい
-					val = new CAsnIpAddress(
+					return new CAsnIpAddress(
 						oid,
 						oidStr,
 						AsnOctetStringToString(bind.val.address, "iso-8859-1"));
-					return val;
 				}
 				case AsnType.ASN_COUNTER32: {
-					val = new CAsnCounter32(
+					return new CAsnCounter32(
 						oid,
 						oidStr,
 						bind.val.counter);
-					return val;
 				}
 				case AsnType.ASN_GAUGE32: {
 					// Gauge values reuse the counter type because both are unsigned 32-bit
 					// numbers.
-					val = new CAsnCounter32(
+					return new CAsnCounter32(
 						oid,
 						oidStr,
 						bind.val.gauge);
-					return val;
 				}
 				case AsnType.ASN_TIMETICKS: {
-					val = new CAsnTimeticks(
+					return new CAsnTimeticks(
 						oid,
 						oidStr,
 						bind.val.ticks);
-					return val;
 				}
 				case AsnType.ASN_OPAQUE: {	// CAsnOctedString : CAsnBits
 					// The opaque contents are not read; only a fixed label is stored.
-					val = new CAsnOpaque(
+					return new CAsnOpaque(
 						oid,
 						oidStr,
 						"ASN_OPAQUE");
-					return val;
 				}
 				case AsnType.ASN_COUNTER64: {
-					val = new CAsnCounter64(
+					return new CAsnCounter64(
 						oid,
 						oidStr,
 						bind.val.counter64);
-					return val;
 				}
 				case AsnType.ASN_UINTEGER32: {
-					val = new CAsnUnsigned32(
+					return new CAsnUnsigned32(
 						oid,
 						oidStr,
 						bind.val.unsigned32);
-					return val;
 				}
 			}
 			//どれでもなかった時の処理

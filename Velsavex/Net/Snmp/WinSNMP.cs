@@ -173,11 +173,7 @@ namespace Velsavex.Net.Snmp
         {
             if (result != SNMPAPI_SUCCESS)
             {
- 
-
-                uint errorNb = SnmpGetLastError(session);
-
-		throw new ApplicationException(GetLastErrorString());
+                throw new ApplicationException(GetLastErrorString());
             }
         }
 
