@@ -100,8 +100,8 @@ namespace Velsavex
 		private System.Windows.Forms.MenuItem contextMenuItemSaveHosts;
 		private System.Windows.Forms.ContextMenu contextMenuSaveDetail;
 		private System.Windows.Forms.MenuItem contextMenuItemSaveDetail;
-		private System.Windows.Forms.MenuItem menuItem1;
-		private System.Windows.Forms.MenuItem menuItem2;
+		private System.Windows.Forms.MenuItem contextMenuItemFindDetail;
+		private System.Windows.Forms.MenuItem contextMenuItemDelete;
 		private FindDialog findDialog = null;
 
 		public SNMPApplication()
@@ -201,8 +201,8 @@ namespace Velsavex
 			this.contextMenuItemSaveHosts = new System.Windows.Forms.MenuItem();
 			this.contextMenuSaveDetail = new System.Windows.Forms.ContextMenu();
 			this.contextMenuItemSaveDetail = new System.Windows.Forms.MenuItem();
-			this.menuItem1 = new System.Windows.Forms.MenuItem();
-			this.menuItem2 = new System.Windows.Forms.MenuItem();
+			this.contextMenuItemFindDetail = new System.Windows.Forms.MenuItem();
+			this.contextMenuItemDelete = new System.Windows.Forms.MenuItem();
 			this.tabControl1.SuspendLayout();
 			this.tabPageStatus.SuspendLayout();
 			this.tabPageGetSet.SuspendLayout();
@@ -235,7 +235,7 @@ namespace Velsavex
 			this.listViewWalk.Size = new System.Drawing.Size(712, 162);
 			this.listViewWalk.TabIndex = 1;
 			this.listViewWalk.View = System.Windows.Forms.View.Details;
-			this.listViewWalk.SelectedIndexChanged += new System.EventHandler(this.listView1_SelectedIndexChanged);
+			this.listViewWalk.SelectedIndexChanged += new System.EventHandler(this.listViewWalk_SelectedIndexChanged);
 			// 
 			// columnHeader1
 			// 
@@ -700,7 +700,7 @@ namespace Velsavex
 			// 
 			this.contextMenuSaveHosts.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																								 this.contextMenuItemSaveHosts,
-																								 this.menuItem2});
+																								 this.contextMenuItemDelete});
 			// 
 			// contextMenuItemSaveHosts
 			// 
@@ -712,7 +712,7 @@ namespace Velsavex
 			// 
 			this.contextMenuSaveDetail.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																								  this.contextMenuItemSaveDetail,
-																								  this.menuItem1});
+																								  this.contextMenuItemFindDetail});
 			// 
 			// contextMenuItemSaveDetail
 			// 
@@ -720,17 +720,17 @@ namespace Velsavex
 			this.contextMenuItemSaveDetail.Text = "Save Detail";
 			this.contextMenuItemSaveDetail.Click += new System.EventHandler(this.menuItemSaveDetails_Click);
 			// 
-			// menuItem1
+			// contextMenuItemFindDetail
 			// 
-			this.menuItem1.Index = 1;
-			this.menuItem1.Text = "Find";
-			this.menuItem1.Click += new System.EventHandler(this.contextMenuItemFindDetail_Click);
+			this.contextMenuItemFindDetail.Index = 1;
+			this.contextMenuItemFindDetail.Text = "Find";
+			this.contextMenuItemFindDetail.Click += new System.EventHandler(this.contextMenuItemFindDetail_Click);
 			// 
-			// menuItem2
+			// contextMenuItemDelete
 			// 
-			this.menuItem2.Index = 1;
-			this.menuItem2.Text = "Delete";
-			this.menuItem2.Click += new System.EventHandler(this.menuItemDelete_Click);
+			this.contextMenuItemDelete.Index = 1;
+			this.contextMenuItemDelete.Text = "Delete";
+			this.contextMenuItemDelete.Click += new System.EventHandler(this.menuItemDelete_Click);
 			// 
 			// SNMPApplication
 			// 
@@ -1165,7 +1165,7 @@ namespace Velsavex
 		}
 
 		/// <summary>
-		/// The trap callback is registered only after listViewTrap exists.
+		/// Puts the address of the selected host in the Detail tab's host box.
 		/// </summary>
 		private void OnSweepSelectedIndexChanged(object sender, System.EventArgs e)
 		{
@@ -1204,7 +1204,7 @@ namespace Velsavex
 			}
 		}
 
-		private void listView1_SelectedIndexChanged(object sender, System.EventArgs e)
+		private void listViewWalk_SelectedIndexChanged(object sender, System.EventArgs e)
 		{
 			if(listViewWalk.SelectedItems.Count > 0)
 			{

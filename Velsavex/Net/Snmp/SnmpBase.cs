@@ -161,8 +161,8 @@ namespace Velsavex.Net.Snmp
 		{
 			// Each call replaces the stored delegate. EndInvokeGet ends the most recent BeginGet,
 			// so only one Get should be outstanding per instance.
-			del = new GetDeleg(Get);
-			del.BeginInvoke(requestCallback,stateObject);
+			getDel = new GetDeleg(Get);
+			getDel.BeginInvoke(requestCallback,stateObject);
 		}
 
 		/// <summary>
@@ -171,7 +171,7 @@ namespace Velsavex.Net.Snmp
 		/// <param name="ar"></param>
 		public void EndInvokeGet( IAsyncResult ar )
 		{
-			del.EndInvoke( ar );
+			getDel.EndInvoke( ar );
 		}
 
 		/// <summary>
@@ -204,7 +204,7 @@ namespace Velsavex.Net.Snmp
 		}
 
 		private delegate void GetDeleg();
-		private GetDeleg del=null;
+		private GetDeleg getDel=null;
 		private delegate void WalkDeleg();
 		private WalkDeleg walkDel=null;
 	}

@@ -329,24 +329,24 @@ namespace Velsavex.Net.Snmp {
 		/// AsnItemから情報を緒取得しCAsnValueを返す。
 		/// </summary>
 		private static CAsnValue GetValue(SnmpVarBind bind, string encoding) {
-			// Two text forms of the binding name are taken: oid from the management API and oidStr
+			// Two text forms of the binding name are taken: oid from the management API and oidA
 			// from the utility API.
 			string oid = OidToString(bind.name);
 			// The text is in the library's own buffer, so it is copied and not freed.
-			string oidStr = Marshal.PtrToStringAnsi(SnmpUtilOidToA(ref bind.name));
+			string oidA = Marshal.PtrToStringAnsi(SnmpUtilOidToA(ref bind.name));
 			AsnType asnType = (AsnType) bind.val.asnType;
 
 			switch (asnType) {
 				case AsnType.ASN_INTEGER: {
 					return new CAsnInteger(
 						oid,
-						oidStr,
+						oidA,
 						bind.val.number);
 				}
 				case AsnType.ASN_BITS: {
 					return new CAsnBits(
 						oid,
-						oidStr,
+						oidA,
 						AsnOctetStringToString(bind.val.bits, encoding));
 				}
 				case AsnType.ASN_OCTETSTRING: {	// CAsnOctedString : CAsnBits
@@ -355,12 +355,12 @@ namespace Velsavex.Net.Snmp {
 					if (new Regex("Date").IsMatch(oid))
 						return new CAsnOctedString(
 							oid,
-							oidStr,
+							oidA,
 							AsnOctetStringToDateString(bind.val.str));
 					else
 						return new CAsnOctedString(
 							oid,
-							oidStr,
+							oidA,
 							AsnOctetStringToString(bind.val.str, encoding));
 				}
 				case AsnType.ASN_NULL: {
@@ -369,13 +369,13 @@ namespace Velsavex.Net.Snmp {
 				case AsnType.ASN_OBJECTIDENTIFIER: {
 					return new CAsnOID(
 						oid,
-						oidStr,
+						oidA,
 						OidToString(bind.val.oid));
 				}
 				case AsnType.ASN_SEQUENCE: { // OctetStringと等しい
 					return new CAsnOctedString(
 						oid,
-						oidStr,
+						oidA,
 						AsnOctetStringToString(bind.val.sequence, encoding));
 				}
 				// ASN_APPLICATION has the same value as ASN_IPADDRESS (0x40), so IP address values
@@ -383,13 +383,13 @@ namespace Velsavex.Net.Snmp {
 				case AsnType.ASN_APPLICATION: { // OctetStringと等しい
 					return new CAsnIpAddress(
 						oid,
-						oidStr,
+						oidA,
 						AsnOctetStringToString(bind.val.address, "iso-8859-1"));
 				}
 				case AsnType.ASN_COUNTER32: {
 					return new CAsnCounter32(
 						oid,
-						oidStr,
+						oidA,
 						bind.val.counter);
 				}
 				case AsnType.ASN_GAUGE32: {
@@ -397,32 +397,32 @@ namespace Velsavex.Net.Snmp {
 					// numbers.
 					return new CAsnCounter32(
 						oid,
-						oidStr,
+						oidA,
 						bind.val.gauge);
 				}
 				case AsnType.ASN_TIMETICKS: {
 					return new CAsnTimeticks(
 						oid,
-						oidStr,
+						oidA,
 						bind.val.ticks);
 				}
 				case AsnType.ASN_OPAQUE: {	// CAsnOctedString : CAsnBits
 					// The opaque contents are not read; only a fixed label is stored.
 					return new CAsnOpaque(
 						oid,
-						oidStr,
+						oidA,
 						"ASN_OPAQUE");
 				}
 				case AsnType.ASN_COUNTER64: {
 					return new CAsnCounter64(
 						oid,
-						oidStr,
+						oidA,
 						bind.val.counter64);
 				}
 				case AsnType.ASN_UINTEGER32: {
 					return new CAsnUnsigned32(
 						oid,
-						oidStr,
+						oidA,
 						bind.val.unsigned32);
 				}
 			}
